@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace AS.Tools.Database.SQLite {
+
+    #region Classes
+
+    internal class CreateTableStatementTokeniser {
+
+        #region Fields
+
+        private readonly List<StatementTokeniser> m_columnDefinitions = new List<StatementTokeniser>();
+        private readonly List<StatementTokeniser> m_tableConstraints = new List<StatementTokeniser>();
+
+        #endregion
+
+        #region Constructors
+        public CreateTableStatementTokeniser(string createTableStatement) {
+            if (createTableStatement == null) {
+                throw new ArgumentNullException("createTableStatement");
+            }
+
+            StatementTokeniser createTableStatementTokeniser = new StatementTokeniser(createTableStatement);
+            if (createTableStatementTokeniser.IndexOf("CREATE TABLE") != 0) { 
+                throw new ArgumentException("createTableStatement");
+            }
+            int columnDefinitionStartIndex = createTableStatementTokeniser.IndexOf("(");
+            TableName = QueryBuilder.UnquoteIdentifier(createTableStatementTokeniser.Tokens[columnDefinitionStartIndex - 1]);
+
+            int startIndex = columnDefinitionStartIndex + 1;
+            while (startIndex < createTableStatementTokeniser.Tokens.Count) {
+                int endIndex = startIndex;
+                while (endIndex < createTableStatementTokeniser.Tokens.Count) {
+                    int separatorIndex = createTableStatementTokeniser.IndexOf(",", endIndex);
+                    int pickingStartIndex = createTableStatementTokeniser.IndexOf("(", endIndex);
+                    int pickinEndIndex = createTableStatementTokeniser.IndexOf(")", endIndex);
+                    if (separatorIndex == -1) {
+                        separatorIndex = createTableStatementTokeniser.Tokens.Count - 1;
+                    }
+                    if (pickinEndIndex == -1) {
+                        pickinEndIndex = createTableStatementTokeniser.Tokens.Count - 1;
+                    }
+                    if (pickingStartIndex != -1 && pickingStartIndex < separatorIndex && pickingStartIndex < pickinEndIndex) {
+                        endIndex = pickinEndIndex + 1;
+                        continue;
+                    } else {
+                        endIndex = Math.Min(separatorIndex, pickinEndIndex);
+                        break;
+                    }
+                }
+                string columnDefinitionHintWord = createTableStatementTokeniser.Tokens[startIndex];
+                StatementTokeniser columnDefinition = new StatementTokeniser(createTableStatementTokeniser.Tokens.Skip(startIndex).Take(endIndex - startIndex));
+                if (string.Equals(columnDefinitionHintWord, "CONSTRAINT", StringComparison.InvariantCultureIgnoreCase)) {
+                    m_tableConstraints.Add(columnDefinition);
+                } else {
+                    m_columnDefinitions.Add(columnDefinition);
+                }
+                startIndex = endIndex + 1;
+            }
+            ColumnDefinitions = m_columnDefinitions.AsReadOnly();
+            TableConstraints = m_tableConstraints.AsReadOnly();
+        }
+
+        #endregion
+
+        #region Properties
+        public string TableName { get; }
+        public IReadOnlyList<StatementTokeniser> ColumnDefinitions { get;  }
+        public IReadOnlyList<StatementTokeniser> TableConstraints { get;  }
+
+        #endregion
+
+
+    }
+
+    internal class StatementTokeniser {
+
+        #region Fields
+        private readonly List<string> m_tokens = new List<string>();
+
+        #endregion
+
+        #region Constructors
+
+        public StatementTokeniser(string statement) {
+            if (statement == null) {
+                throw new ArgumentNullException("statement");
+            }
+            Tokens = m_tokens.AsReadOnly();
+            bool isQuotedText = false;
+            bool isPickedText = false;
+            StringBuilder item = new StringBuilder();
+            foreach (char c in statement) {
+                if (c == '\'' || c == '"') {
+                    if (!isPickedText) {
+                        if (isQuotedText) {
+                            item.Append(c);
+                            isQuotedText = false;
+                            m_tokens.Add(item.ToString());
+                            item.Clear();
+                            continue;
+                        } else {
+                            isQuotedText = true;
+                        }
+                    }
+                } else if (!isQuotedText) {
+                    if (c == '[') {
+                        if (!isPickedText) {
+                            if (item.Length > 0) {
+                                m_tokens.Add(item.ToString());
+                                item.Clear();
+                            }
+                            isPickedText = true;
+                        }
+                    } else if (c == ']') {
+                        item.Append(c);
+                        m_tokens.Add(item.ToString());
+                        item.Clear();
+                        isPickedText = false;
+                        continue;
+                    }
+                }
+
+                if (isQuotedText || isPickedText) {
+                    item.Append(c);
+                } else if (c == ',' || c == '(' || c == ')') {
+                    if (item.Length > 0) {
+                        m_tokens.Add(item.ToString());
+                        item.Clear();
+                    }
+                    m_tokens.Add(c.ToString());
+                } else if (char.IsWhiteSpace(c)) {
+                    if (item.Length > 0) {
+                        m_tokens.Add(item.ToString());
+                        item.Clear();
+                    }
+                } else {
+                    item.Append(c);
+                }
+            }
+            if (item.Length > 0) {
+                m_tokens.Add(item.ToString());
+            }
+        }
+        public StatementTokeniser(IEnumerable<string> tokens) {
+            if (tokens == null) {
+                throw new ArgumentNullException("tokens");
+            }
+            this.m_tokens.AddRange(tokens);
+            Tokens = m_tokens.AsReadOnly();
+        }
+
+        #endregion
+
+        #region Properties
+        public IReadOnlyList<string> Tokens { get; }
+
+        #endregion
+
+        #region Methods
+
+        public bool Contains(string text) {
+            if (text == null) {
+                throw new ArgumentNullException("text");
+            }
+            return IndexOf(text) >= 0;
+        }
+
+        public int IndexOf(string text) {
+            if (text == null) {
+                throw new ArgumentNullException("text");
+            }
+            return IndexOf(text, 0);
+        }
+
+        public int IndexOf(string text, int startIndex) {
+            if (text == null) {
+                throw new ArgumentNullException("text");
+            }
+            StatementTokeniser textStatementTokeniser = new StatementTokeniser(text);
+            if (Tokens.Count == 0 && textStatementTokeniser.Tokens.Count != 0) {
+                return -1;
+            }
+            if (textStatementTokeniser.Tokens.Count == 0) {
+                return startIndex;
+            }
+            for (int start = startIndex; start <= Tokens.Count - textStatementTokeniser.Tokens.Count; start++) {
+                bool found = true;
+                for (int offset = 0; offset < textStatementTokeniser.Tokens.Count; offset++) {
+                    string str1 = Tokens[start + offset];
+                    string str2 = textStatementTokeniser.Tokens[offset];
+                    if (!string.Equals(str1, str2, StringComparison.InvariantCultureIgnoreCase)) {
+                        found = false;
+                        break;
+                    }
+                }
+                if (found) {
+                    return start;
+                }
+            }
+            return -1;
+        }
+
+        public int LastIndexOf(string text) {
+            if (text == null) {
+                throw new ArgumentNullException("text");
+            }
+            return LastIndexOf(text, Tokens.Count);
+        }
+
+        public int LastIndexOf(string text, int stopIndex) {
+            if (text == null) {
+                throw new ArgumentNullException("text");
+            }
+            StatementTokeniser textStatementTokeniser = new StatementTokeniser(text);
+            if (Tokens.Count == 0 && textStatementTokeniser.Tokens.Count != 0) {
+                return -1;
+            }
+            if (textStatementTokeniser.Tokens.Count == 0) {
+                return stopIndex;
+            }
+            for (int start = stopIndex; start >= textStatementTokeniser.Tokens.Count; start--) {
+                bool found = true;
+                for (int offset = textStatementTokeniser.Tokens.Count - 1; offset >= 0; offset--) {
+                    string str1 = Tokens[start + offset - textStatementTokeniser.Tokens.Count];
+                    string str2 = textStatementTokeniser.Tokens[offset];
+                    if (!string.Equals(str1, str2, StringComparison.InvariantCultureIgnoreCase)) {
+                        found = false;
+                        break;
+                    }
+                }
+                if (found) {
+                    return start - textStatementTokeniser.Tokens.Count;
+                }
+            }
+            return -1;
+        }
+
+        public override string ToString() {
+            return string.Join(" ", Tokens);
+        }
+
+        #endregion
+
+    }
+
+    #endregion
+
+}

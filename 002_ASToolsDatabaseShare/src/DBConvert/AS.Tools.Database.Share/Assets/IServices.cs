@@ -1,0 +1,7 @@
+namespace AS.Tools.Database.Share.Assets {
+    using System;
+
+    public interface IServices {
+        bool Convert(ConvertParams config);
+    }
+}
