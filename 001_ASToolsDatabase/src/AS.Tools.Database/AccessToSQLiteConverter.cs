@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using AS.Tools.Database.Builder;
 using AS.Tools.Database.Common;
-using AS.Tools.Database.Commun;
 using AS.Tools.Database.Patcher;
 using AS.Tools.Database.Share.Reporting;
 using AS.Tools.Database.Share.Schemas;

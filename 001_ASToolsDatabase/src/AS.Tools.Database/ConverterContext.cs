@@ -1,4 +1,3 @@
-using AS.Tools.Database.Commun;
 using AS.Tools.Database.Common;
 
 namespace AS.Tools.Database {

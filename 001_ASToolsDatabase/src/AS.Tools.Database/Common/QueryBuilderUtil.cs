@@ -54,16 +54,16 @@ namespace AS.Tools.Database.Common
             return query;
         }
 
-        public static StringBuilder AppendReadabilityFormating(this StringBuilder query, int columnOffset, bool printLineBreak)
+        public static StringBuilder AppendReadabilityFormating(this StringBuilder query, int column, bool indent)
         {
             if (query == null)
             {
                 throw new ArgumentNullException("query");
             }
 
-            if (printLineBreak)
+            if (indent)
             {
-                query.Append(Environment.NewLine).Append(' ', columnOffset);
+                query.Append(Environment.NewLine).Append(' ', column);
             }
             else
             {

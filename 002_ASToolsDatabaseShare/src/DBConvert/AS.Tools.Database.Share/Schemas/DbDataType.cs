@@ -38,7 +38,35 @@ namespace AS.Tools.Database.Share.Schemas {
         VarWChar            = 202,
         LongVarWChar        = 203,
         VarBinary           = 204,
-        LongVarBinary       = 205
+        LongVarBinary       = 205,
+
+        // The same types under the names that the converter uses
+        Bit                 = Boolean,
+        SByte               = TinyInt,
+        Byte                = UnsignedTinyInt,
+        Int16               = SmallInt,
+        UInt16              = UnsignedSmallInt,
+        Int32               = Integer,
+        UInt32              = UnsignedInt,
+        Int64               = BigInt,
+        UInt64              = UnsignedBigInt,
+        Float               = Single,
+        StringFixed         = Numeric,
+        StringFixedUnicode  = VarNumeric,
+        StringAnsi          = VarChar,
+        StringUnicode       = WChar,
+        TextAnsi            = LongVarChar,
+        TextUnicode         = LongVarWChar,
+        AttachementName     = VarWChar,
+        MultiValueAnsi      = Char,
+        MultiValueUnicode   = BSTR,
+        DateTime            = DBTimeStamp,
+        OleDateTime         = Filetime,
+        Timestamp           = DBDate,
+        Time                = DBTime,
+        AttachementContent  = VarBinary,
+        MultiValueContentData = LongVarBinary,
+        Array               = Binary
     }
 
 }

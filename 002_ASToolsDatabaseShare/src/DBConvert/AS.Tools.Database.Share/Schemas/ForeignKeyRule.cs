@@ -1,5 +1,6 @@
 namespace AS.Tools.Database.Share.Schemas {
     public enum ForeignKeyRule {
+        None,
         NoAction,
         Restrict,
         SetNull,

@@ -1,0 +1,8 @@
+namespace AS.Tools.Database {
+
+    public enum DatabaseFormat {
+        Unknown,
+        Access,
+        SQLite
+    }
+}

@@ -1,0 +1,11 @@
+namespace AS.Tools.Database {
+    using System;
+    using Share.Schemas;
+
+    public interface ITableDataReader {
+        String TableName { get; }
+        bool Read();
+        bool Contains(IColumnSchema columnSchema);
+        object this[IColumnSchema columnSchema] { get; }
+    }
+}
