@@ -112,11 +112,6 @@ namespace System.Data.OleDb
             throw new NotSupportedException("Schema rowset " + schema + " is not supported");
         }
 
-        internal static bool IsCounter(string declaredType)
-        {
-            return string.Equals(GetBaseTypeName(declaredType), "COUNTER", StringComparison.OrdinalIgnoreCase);
-        }
-
         private DataTable GetTablesSchema(string tableName, string tableType)
         {
             DataTable schema = CreateSchemaTable("Tables", "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "TABLE_TYPE");
@@ -295,7 +290,7 @@ namespace System.Data.OleDb
 
         private static bool Matches(string restriction, object value) => restriction == null || string.Equals(restriction, Convert.ToString(value), StringComparison.OrdinalIgnoreCase);
 
-        private static string GetBaseTypeName(string declaredType)
+        internal static string GetBaseTypeName(string declaredType)
         {
             string type = declaredType ?? string.Empty;
             int parenthesis = type.IndexOf('(');

@@ -26,7 +26,7 @@ namespace System.Data.OleDb
             {
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
-                    if (OleDbConnection.IsCounter(reader.GetDataTypeName(i)))
+                    if (string.Equals(OleDbConnection.GetBaseTypeName(reader.GetDataTypeName(i)), "COUNTER", StringComparison.OrdinalIgnoreCase))
                         result.Columns[reader.GetName(i)].AutoIncrement = true;
                 }
             }

@@ -14,7 +14,31 @@ namespace System.Data.OleDb
 
         public int FieldCount => m_reader.FieldCount;
 
-        public object this[string name] => m_reader[name];
+        /// <summary>
+        /// The value of a column, as the CLR type that the ACE provider gives for its Access type.
+        /// </summary>
+        public object this[string name]
+        {
+            get
+            {
+                object value = m_reader[name];
+                if (value == DBNull.Value)
+                    return value;
+
+                switch (OleDbConnection.GetBaseTypeName(m_reader.GetDataTypeName(m_reader.GetOrdinal(name))).ToUpperInvariant())
+                {
+                    case "COUNTER":
+                    case "LONG":
+                        return Convert.ToInt32(value);
+                    case "SHORT":
+                        return Convert.ToInt16(value);
+                    case "BYTE":
+                        return Convert.ToByte(value);
+                    default:
+                        return value;
+                }
+            }
+        }
 
         public string GetName(int ordinal) => m_reader.GetName(ordinal);
 

@@ -60,7 +60,7 @@ namespace AS.Tools.Database
             // to the database file without needing to specify any additional properties on the connection
             var paramters = (enforceForeignKeys) ?
                 "Version=3;foreign_keys=ON;DateTimeFormat=InvariantCulture;FailIfMissing=True;" :
-                "Version=3;DateTimeFormat=InvariantCulture;FailIfMissing=True;";
+                "Version=3;foreign_keys=OFF;DateTimeFormat=InvariantCulture;FailIfMissing=True;";
 
             // If the passphrase is empty, build a connection string that does not specify the password as some
             // ADO.NET providers do not like it when you specify a blank password, not even a null value.
