@@ -67,9 +67,10 @@ INSERT INTO [OrderLine] VALUES (1, 1, 'P1', 2, 3), (2, 1, 'P2', 1, 1), (3, 2, 'P
             return Query(path, query).Select(r => Convert.ToString(r[0])).ToList();
         }
 
+        // Not enlisted: Mono's WCF client leaves a transaction in Transaction.Current after a call
         private static SQLiteConnection Open(string path)
         {
-            var connection = new SQLiteConnection("Data Source=" + path + ";Version=3;Foreign Keys=False;");
+            var connection = new SQLiteConnection("Data Source=" + path + ";Version=3;Foreign Keys=False;Enlist=False;");
             connection.Open();
             return connection;
         }
