@@ -34,7 +34,7 @@ INSERT INTO [OrderLine] VALUES (1, 1, 'P1', 2, 3), (2, 1, 'P2', 1, 1), (3, 2, 'P
 
         public static void Execute(string path, string script)
         {
-            using (var connection = Open(path))
+            using (var connection = Open(path, null))
             using (SQLiteCommand command = connection.CreateCommand())
             {
                 command.CommandText = script;
@@ -42,10 +42,10 @@ INSERT INTO [OrderLine] VALUES (1, 1, 'P1', 2, 3), (2, 1, 'P2', 1, 1), (3, 2, 'P
             }
         }
 
-        public static List<object[]> Query(string path, string query)
+        public static List<object[]> Query(string path, string query, string password = null)
         {
             var rows = new List<object[]>();
-            using (var connection = Open(path))
+            using (var connection = Open(path, password))
             using (SQLiteCommand command = connection.CreateCommand())
             {
                 command.CommandText = query;
@@ -68,9 +68,10 @@ INSERT INTO [OrderLine] VALUES (1, 1, 'P1', 2, 3), (2, 1, 'P2', 1, 1), (3, 2, 'P
         }
 
         // Not enlisted: Mono's WCF client leaves a transaction in Transaction.Current after a call
-        private static SQLiteConnection Open(string path)
+        private static SQLiteConnection Open(string path, string password)
         {
-            var connection = new SQLiteConnection("Data Source=" + path + ";Version=3;Foreign Keys=False;Enlist=False;");
+            var connection = new SQLiteConnection("Data Source=" + path + ";Version=3;Foreign Keys=False;Enlist=False;"
+                + (password == null ? "" : "Password=" + password + ";"));
             connection.Open();
             return connection;
         }

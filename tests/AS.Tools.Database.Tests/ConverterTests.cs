@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -135,6 +136,22 @@ INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
 
             string output = Convert(new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output });
             Assert.Equal(new[] { "99" }, AccessSource.Column(output, "SELECT ID_Customer FROM OrderLine WHERE ID = 4"));
+        }
+
+        [Fact]
+        public void PasswordProtectsTheOutputAndOpensItAsATemplate()
+        {
+            string encrypted = Path.Combine(m_directory, "encrypted.sqlite");
+            Convert(new AccessToSQLiteConverter { SourceDbPath = CreateSource(), OutputDbPath = encrypted, OutputDbPassword = "secret" });
+            Assert.Throws<SQLiteException>(() => AccessSource.Query(encrypted, "SELECT COUNT(*) FROM Customer"));
+
+            // Not named .db: the template is taken for an encrypted SQLite file because a password is given
+            string source = AccessSource.Create(m_directory, "note.accdb", "CREATE TABLE [Note] ([ID] COUNTER PRIMARY KEY, [Text] MEMO); INSERT INTO [Note] VALUES (1, 'n');");
+            Assert.Throws<SQLiteException>(() => new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output, TemplateDbPath = encrypted, OutputDbPassword = "other" }.Convert());
+
+            string output = Convert(new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output, TemplateDbPath = encrypted, OutputDbPassword = "secret" });
+            Assert.Equal(new[] { "Ada", "Bob" }, AccessSource.Query(output, "SELECT Name FROM Customer ORDER BY ID", "secret").Select(r => r[0]));
+            Assert.Equal(new[] { "1:n" }, AccessSource.Query(output, "SELECT * FROM Note", "secret").Select(r => string.Join(":", r)));
         }
 
         [Fact]
