@@ -13,10 +13,11 @@ namespace AS.Tools.Database.Tests
     internal static class AccessSource
     {
         public const string Sample = @"
-CREATE TABLE [Customer] ([ID] COUNTER PRIMARY KEY, [Name] TEXT(50) NOT NULL, [Created] DATETIME, [Active] YESNO DEFAULT No,
+CREATE TABLE [Customer] ([ID] COUNTER PRIMARY KEY, [Name] TEXT(50) NOT NULL, [Created] DATETIME DEFAULT '2000-01-01', [Active] YESNO DEFAULT No,
     [Balance] CURRENCY, [Code] GUID, [Notes] MEMO);
 CREATE UNIQUE INDEX [CustomerName] ON [Customer] ([Name]);
-CREATE TABLE [Product] ([Ref] TEXT(10), [Variant] SHORT, [Price] DOUBLE, [Stock] BYTE, [Picture] LONGBINARY, PRIMARY KEY ([Ref], [Variant]));
+CREATE TABLE [Product] ([Ref] TEXT(10), [Variant] SHORT, [Price] DOUBLE, [Stock] BYTE, [Picture] LONGBINARY, PRIMARY KEY ([Variant], [Ref]));
+CREATE INDEX [ByStock] ON [Product] ([Stock], [Price]);
 CREATE TABLE [OrderLine] ([ID] COUNTER PRIMARY KEY, [ID_Customer] LONG NOT NULL REFERENCES [customer] ([ID]),
     [ProductRef] TEXT(10), [ProductVariant] SHORT, [Quantity] LONG,
     FOREIGN KEY ([ProductRef], [ProductVariant]) REFERENCES [Product] ([Ref], [Variant]));

@@ -48,8 +48,10 @@ namespace AS.Tools.Database.Tests
             Assert.Equal(new[] { "VARCHAR(10)", "SMALLINT", "DOUBLE", "TINYINT", "BLOB" },
                 AccessSource.Query(output, "PRAGMA table_info(Product)").Select(c => c[2]));
             Assert.Contains("PRIMARY KEY AUTOINCREMENT", AccessSource.Column(output, "SELECT sql FROM sqlite_master WHERE name = 'Customer'")[0]);
-            Assert.Equal(new[] { "Ref:1", "Variant:2" },
+            Assert.Equal(new[] { "Ref:2", "Variant:1" },
                 AccessSource.Query(output, "PRAGMA table_info(Product)").Where(c => (long)c[5] > 0).Select(c => c[1] + ":" + c[5]));
+            Assert.Equal(new[] { "Stock", "Price" }, AccessSource.Query(output, "PRAGMA index_info(IDX_Product_Stock_Price)").Select(c => c[2]));
+            Assert.Equal("'2000-01-01'", AccessSource.Query(output, "PRAGMA table_info(Customer)")[2][4]);
             Assert.Equal(new[] { "Customer.ID_Customer=ID", "Product.ProductRef=Ref", "Product.ProductVariant=Variant" },
                 AccessSource.Query(output, "PRAGMA foreign_key_list(OrderLine)").Select(f => f[2] + "." + f[3] + "=" + f[4]).OrderBy(f => f));
             Assert.Contains("IDX_Customer_Name:1", AccessSource.Query(output, "PRAGMA index_list(Customer)").Select(i => i[1] + ":" + i[2]));
@@ -64,9 +66,11 @@ namespace AS.Tools.Database.Tests
         {
             string template = AccessSource.Create(m_directory, "template.db", @"
 CREATE TABLE [Customer] ([ID] INTEGER NOT NULL CONSTRAINT [PK_Customer] PRIMARY KEY AUTOINCREMENT, [Name] VARCHAR(50) NOT NULL,
-    [Email] VARCHAR(100) DEFAULT 'none');
-CREATE TABLE [Setting] ([Key] VARCHAR(20) NOT NULL CONSTRAINT [PK_Setting] PRIMARY KEY, [Value] VARCHAR, [ID_Customer] INTEGER,
+    [Email] VARCHAR(100) DEFAULT 'none' UNIQUE);
+CREATE TABLE [Setting] ([Key] VARCHAR(20) NOT NULL CHECK (length([Key]) > 0) CONSTRAINT [PK_Setting] PRIMARY KEY, [Value] VARCHAR, [ID_Customer] INTEGER,
     CONSTRAINT [FK_Customer_Setting] FOREIGN KEY ([ID_Customer]) REFERENCES [Customer] ([ID]));
+CREATE TABLE [Log] ([ID] INTEGER NOT NULL CONSTRAINT [PK_Log] PRIMARY KEY AUTOINCREMENT, [ID_Customer] INTEGER REFERENCES [Customer] ([ID]),
+    [Key] VARCHAR(20), FOREIGN KEY ([Key]) REFERENCES [Setting] ([Key]));
 CREATE INDEX [IDX_Setting_Value] ON [Setting] ([Value]);
 INSERT INTO [Customer] VALUES (1, 'Template', 'a@b'), (5, 'Eve', 'e@f');
 INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
@@ -79,6 +83,10 @@ INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
                 AccessSource.Query(output, "SELECT * FROM Customer ORDER BY ID").Select(r => string.Join(":", r)));
             Assert.Equal(new[] { "Lang:fr:5" }, AccessSource.Query(output, "SELECT * FROM Setting").Select(r => string.Join(":", r)));
             Assert.Equal(new[] { "Customer.ID_Customer=ID" }, AccessSource.Query(output, "PRAGMA foreign_key_list(Setting)").Select(f => f[2] + "." + f[3] + "=" + f[4]));
+            Assert.Equal(new[] { "Key" }, AccessSource.Query(output, "PRAGMA table_info(Setting)").Where(c => (long)c[5] > 0).Select(c => c[1]));
+            // Foreign keys without a name, or declared with their column
+            Assert.Equal(new[] { "Customer.ID_Customer=ID", "Setting.Key=Key" },
+                AccessSource.Query(output, "PRAGMA foreign_key_list(Log)").Select(f => f[2] + "." + f[3] + "=" + f[4]).OrderBy(f => f));
             Assert.Contains("IDX_Setting_Value", AccessSource.Column(output, "SELECT name FROM sqlite_master WHERE type = 'index'"));
             Assert.Equal(new[] { "3" }, AccessSource.Column(output, "SELECT COUNT(*) FROM OrderLine"));
         }

@@ -11,13 +11,12 @@ namespace AS.Tools.Database.Tests
 {
     public class SchemaBuilderTests
     {
-        [Fact]
-        public void BuiltSchemaGivesStatementsThatSQLiteRuns()
+        private static IDatabaseSchema BuildSchema(long nameLength)
         {
-            IDatabaseSchema schema = DatabaseBuilder.Create()
+            return DatabaseBuilder.Create()
                 .AddTable(TableBuilder.CreateTable("Customer")
                     .DeclarePrimarykeyAutoIncrementColumn("ID").Add()
-                    .DeclareColumn("Name", DbDataType.StringAnsi).MaxLength(50).AllowNull(false).Add()
+                    .DeclareColumn("Name", DbDataType.StringAnsi).MaxLength(nameLength).AllowNull(false).Add()
                     .GenerateIndexes().ToSchema())
                 .AddTable(TableBuilder.CreateTable("Invoice")
                     .DeclarePrimarykeyAutoIncrementColumn("ID").Add()
@@ -25,6 +24,12 @@ namespace AS.Tools.Database.Tests
                     .DeclareForeignKeyTo("Customer").DeclareReference("ID_Customer", "ID").Add()
                     .GenerateIndexes().ToSchema())
                 .ToSchema();
+        }
+
+        [Fact]
+        public void BuiltSchemaGivesStatementsThatSQLiteRuns()
+        {
+            IDatabaseSchema schema = BuildSchema(50);
 
             ITableSchema invoice = schema.Tables["Invoice"];
             string createInvoice = QueryBuilder.GenerateCreateTableQuery(invoice);
@@ -69,6 +74,14 @@ namespace AS.Tools.Database.Tests
                 SQLiteConnection.ClearAllPools();
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void SchemasBuiltAlikeAreEqual()
+        {
+            var schema = (IEquatable<IDatabaseSchema>)BuildSchema(50);
+            Assert.True(schema.Equals(BuildSchema(50)));
+            Assert.False(schema.Equals(BuildSchema(60)));
         }
 
         [Fact]

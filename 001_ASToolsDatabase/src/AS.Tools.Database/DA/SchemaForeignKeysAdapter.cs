@@ -75,12 +75,14 @@ namespace AS.Tools.Database.DA
 
                 CreateTableStatementTokeniser createTableTokeniser = new CreateTableStatementTokeniser(tableDefinition);
 
-                foreach (StatementTokeniser constraintDefinition in createTableTokeniser.TableConstraints)
+                // a foreign key is a table constraint, or a column definition with its references clause
+                foreach (StatementTokeniser constraintDefinition in createTableTokeniser.TableConstraints.Concat(createTableTokeniser.ColumnDefinitions))
                 {
-                    if (constraintDefinition.Contains("FOREIGN KEY"))
+                    if (constraintDefinition.Contains("REFERENCES"))
                     {
                         string fkName = GetKeyName(constraintDefinition);
                         IEnumerable<string> fk = GetColumnNames(constraintDefinition);
+                        if (fkName.Length == 0) { fkName = "FK_" + dataRow["TABLE_NAME"].ConvertTo<string>() + "_" + string.Join("_", fk); }
                         string referencedTable = GetReferencedTable(constraintDefinition);
                         IEnumerable<string> fkr = GetReferencedColumnNames(constraintDefinition);
 
@@ -139,6 +141,12 @@ namespace AS.Tools.Database.DA
             if (fkDefinition == null) { throw new ArgumentNullException("fkDefinition"); }
 
             int index = fkDefinition.IndexOf("FOREIGN KEY");
+            if (index < 0)
+            {
+                yield return QueryBuilder.UnquoteIdentifier(fkDefinition.Tokens[0]).Trim();
+                yield break;
+            }
+
             int curIndex = fkDefinition.IndexOf("(", index) + 1;
 
             for (int i = curIndex; i < fkDefinition.Tokens.Count; i++)

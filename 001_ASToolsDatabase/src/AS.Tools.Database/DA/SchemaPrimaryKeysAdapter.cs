@@ -86,7 +86,8 @@ namespace AS.Tools.Database.DA
                     }
                 }
 
-                pkDefinition = ParsePrimaryKeyDefinition(tableDefinition, "UNIQUE");
+                // a unique key stands for the primary key only in a table that has none
+                pkDefinition = pkDefinition == null ? ParsePrimaryKeyDefinition(tableDefinition, "UNIQUE") : null;
 
                 if (pkDefinition != null)
                 {

@@ -71,7 +71,7 @@ namespace AS.Tools.Database.Schemas
 
 		public bool Equals(ColumnCollection other)
 		{
-			return other != null && EqualityComparer<List<ColumnSchema>>.Default.Equals(m_columns, other.m_columns);
+			return other != null && m_columns.Count == other.m_columns.Count && m_columns.Zip(other.m_columns, (column, otherColumn) => column.Equals(otherColumn)).All(equal => equal);
 		}
 	}
 }

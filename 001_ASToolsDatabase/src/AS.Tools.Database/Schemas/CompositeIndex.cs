@@ -61,7 +61,7 @@ namespace AS.Tools.Database.Schemas
 			Table = firstIndex.Table ?? secondIndex.Table;
 			IsPrimaryKey = firstIndex.IsPrimaryKey;
 			IsUnique = firstIndex.IsUnique;
-			m_columns = firstIndex.ColumnNames.Union(secondIndex.ColumnNames, StringComparer.InvariantCultureIgnoreCase).OrderNaturallyBy(n => n).ToList();
+			m_columns = firstIndex.ColumnNames.Union(secondIndex.ColumnNames, StringComparer.InvariantCultureIgnoreCase).ToList();
 		}
 
 		public static IIndex Combine(IEnumerable<IIndex> indexes)

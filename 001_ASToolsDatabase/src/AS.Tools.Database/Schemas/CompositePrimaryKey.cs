@@ -60,7 +60,7 @@ namespace AS.Tools.Database.Schemas
 			Name = firstComposite.Name;
 			TableName = firstComposite.TableName;
 			Table = firstComposite.Table ?? secondComposite.Table;
-			m_columns = firstComposite.ColumnNames.Union(secondComposite.ColumnNames, StringComparer.InvariantCultureIgnoreCase).OrderNaturallyBy(n => n).ToList();
+			m_columns = firstComposite.ColumnNames.Union(secondComposite.ColumnNames, StringComparer.InvariantCultureIgnoreCase).ToList();
 		}
 
 		public static IPrimaryKey Combine(IEnumerable<IPrimaryKey> primaryKeys)

@@ -101,7 +101,7 @@ namespace AS.Tools.Database.Schemas
 
         public bool Equals(ForeignKeyCollection other)
         {
-            return other != null && EqualityComparer<List<ForeignKeySchema>>.Default.Equals(m_foreignKeys, other.m_foreignKeys);
+            return other != null && m_foreignKeys.Count == other.m_foreignKeys.Count && m_foreignKeys.Zip(other.m_foreignKeys, (fk, otherFk) => fk.Equals(otherFk)).All(equal => equal);
         }
 
         private class CompositionKey : IEquatable<CompositionKey>

@@ -88,7 +88,7 @@ namespace AS.Tools.Database.Schemas
 
         public bool Equals(IndexCollection other)
         {
-            return other != null&& EqualityComparer<List<IndexSchema>>.Default.Equals(m_indexes, other.m_indexes);
+            return other != null&& m_indexes.Count == other.m_indexes.Count && m_indexes.Zip(other.m_indexes, (index, otherIndex) => index.Equals(otherIndex)).All(equal => equal);
         }
     }
 }

@@ -113,8 +113,8 @@ namespace AS.Tools.Database.Schemas
 
         public bool Equals(PrimaryKeyCollection other)
         {
-            return ((other != null) && EqualityComparer<List<PrimaryKeySchema>>
-                .Default.Equals(m_primaryKeys, other.m_primaryKeys));
+            return ((other != null) && m_primaryKeys.Count == other.m_primaryKeys.Count
+                && m_primaryKeys.Zip(other.m_primaryKeys, (pk, otherPk) => pk.Equals(otherPk)).All(equal => equal));
         }
     }
 }

@@ -53,8 +53,8 @@ namespace AS.Tools.Database.Schemas
 
         public bool Equals(TableCollection other)
         {
-            return ((other != null) && EqualityComparer<List<TableSchema>>
-                .Default.Equals(m_tables, other.m_tables));
+            return ((other != null) && m_tables.Count == other.m_tables.Count
+                && m_tables.Zip(other.m_tables, (table, otherTable) => table.Equals(otherTable)).All(equal => equal));
         }
     }
 }

@@ -420,6 +420,8 @@ namespace AS.Tools.Database.SQLite
                 {
                     if (string.Equals(columnSchema.DefaultValue, "Now()", StringComparison.InvariantCultureIgnoreCase))
                         query.AppendToken("CURRENT_TIMESTAMP");
+                    else
+                        query.AppendToken(QuoteLiteral(columnSchema.DefaultValue));
                 }
                 else if (columnSchema.DataType.IsLiteralType())
                 {

@@ -32,6 +32,7 @@ namespace AS.Tools.Database.SQLite {
             int startIndex = columnDefinitionStartIndex + 1;
             while (startIndex < createTableStatementTokeniser.Tokens.Count) {
                 int endIndex = startIndex;
+                int depth = 0;
                 while (endIndex < createTableStatementTokeniser.Tokens.Count) {
                     int separatorIndex = createTableStatementTokeniser.IndexOf(",", endIndex);
                     int pickingStartIndex = createTableStatementTokeniser.IndexOf("(", endIndex);
@@ -42,7 +43,12 @@ namespace AS.Tools.Database.SQLite {
                     if (pickinEndIndex == -1) {
                         pickinEndIndex = createTableStatementTokeniser.Tokens.Count - 1;
                     }
-                    if (pickingStartIndex != -1 && pickingStartIndex < separatorIndex && pickingStartIndex < pickinEndIndex) {
+                    if (pickingStartIndex != -1 && (depth > 0 || pickingStartIndex < separatorIndex) && pickingStartIndex < pickinEndIndex) {
+                        depth++;
+                        endIndex = pickingStartIndex + 1;
+                        continue;
+                    } else if (depth > 0) {
+                        depth--;
                         endIndex = pickinEndIndex + 1;
                         continue;
                     } else {
@@ -52,7 +58,7 @@ namespace AS.Tools.Database.SQLite {
                 }
                 string columnDefinitionHintWord = createTableStatementTokeniser.Tokens[startIndex];
                 StatementTokeniser columnDefinition = new StatementTokeniser(createTableStatementTokeniser.Tokens.Skip(startIndex).Take(endIndex - startIndex));
-                if (string.Equals(columnDefinitionHintWord, "CONSTRAINT", StringComparison.InvariantCultureIgnoreCase)) {
+                if (new[] { "CONSTRAINT", "PRIMARY", "UNIQUE", "CHECK", "FOREIGN" }.Contains(columnDefinitionHintWord, StringComparer.InvariantCultureIgnoreCase)) {
                     m_tableConstraints.Add(columnDefinition);
                 } else {
                     m_columnDefinitions.Add(columnDefinition);
