@@ -26,9 +26,14 @@ namespace AS.Tools.Database.Tests
             m_address = "net.tcp://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/convert";
             listener.Stop();
 
-            string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AS.Tools.Database.Server.exe");
-            m_server = Process.Start(new ProcessStartInfo("mono", "\"" + server + "\" " + m_address) { UseShellExecute = false, RedirectStandardOutput = true });
+            m_server = StartServer(m_address);
             Assert.StartsWith("Listening on", m_server.StandardOutput.ReadLine());
+        }
+
+        private static Process StartServer(string address)
+        {
+            string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AS.Tools.Database.Server.exe");
+            return Process.Start(new ProcessStartInfo("mono", "\"" + server + "\" " + address) { UseShellExecute = false, RedirectStandardOutput = true });
         }
 
         public void Dispose()
@@ -78,6 +83,16 @@ namespace AS.Tools.Database.Tests
             factory.Abort();
             Assert.True(m_server.WaitForExit(10000));
             Assert.Equal(0, m_server.ExitCode);
+
+            // Without authentication the back end stays off the network: Mono would listen on every interface for a host name
+            using (Process offLoopback = StartServer(m_address.Replace("127.0.0.1", "localhost")))
+            {
+                bool exited = offLoopback.WaitForExit(10000);
+                if (!exited)
+                    offLoopback.Kill();
+                Assert.True(exited);
+                Assert.Equal(2, offLoopback.ExitCode);
+            }
         }
 
         [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Reentrant, UseSynchronizationContext = false)]
