@@ -31,7 +31,7 @@ namespace AS.Tools.Database.Server {
                 BackupSourceDb = config.BackupSourceDb,
                 DeleteSourceDb = config.DeleteSourceDb,
                 AllowOverwrite = config.AllowOverwrite,
-                EnforeForeignKeys = config.EnforceForeignKeys,
+                EnforceForeignKeys = config.EnforceForeignKeys,
                 IsCatalog = config.IsCatalog,
                 ReportingServices = reportingServices
             }) {

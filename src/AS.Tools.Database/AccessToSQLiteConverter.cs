@@ -91,7 +91,7 @@ namespace AS.Tools.Database {
         /// <summary>
         /// Gets or sets a value indicating whether database engine should use foreign key constraints.
         /// </summary>
-        public bool EnforeForeignKeys { get; set; }
+        public bool EnforceForeignKeys { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating whether a catalog database is being converted.
@@ -149,7 +149,7 @@ namespace AS.Tools.Database {
             }
             using (IReportingScenario scenario = (ReportingServices != null
                 ? ReportingServices.CreateScenario(IsCatalog
-                    ? CONST_TASKS.CatalogScenariodId
+                    ? CONST_TASKS.CatalogScenarioId
                     : CONST_TASKS.ConversionScenarioId)
                 : null)) {
                 // Reporting
@@ -204,7 +204,7 @@ namespace AS.Tools.Database {
                     File.Copy(SourceDbPath, sourceTempPath, true);
                     ConverterContext context = new ConverterContext {
                         Source = new MicrosoftAccessDatabase(sourceTempPath, SourceDbPassword) { ReportingServices = ReportingServices },
-                        Target = new SQLiteDatabase(destTempPath, OutputDbPassword, EnforeForeignKeys) { ReportingServices = ReportingServices }
+                        Target = new SQLiteDatabase(destTempPath, OutputDbPassword, EnforceForeignKeys) { ReportingServices = ReportingServices }
                     };
                     ConfigurePatcher(context);
                     if (UseTemplate) {
@@ -316,7 +316,7 @@ namespace AS.Tools.Database {
                     context.Template = new MicrosoftAccessDatabase(template, OutputDbPassword) { ReportingServices = ReportingServices };
                     break;
                 case DatabaseFormat.SQLite:
-                    context.Template = new SQLiteDatabase(template, OutputDbPassword, EnforeForeignKeys) { ReportingServices = ReportingServices };
+                    context.Template = new SQLiteDatabase(template, OutputDbPassword, EnforceForeignKeys) { ReportingServices = ReportingServices };
                     break;
             }
         }

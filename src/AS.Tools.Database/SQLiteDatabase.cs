@@ -58,16 +58,16 @@ namespace AS.Tools.Database
 
             // Create a connection with constant settings to allow 'potentially' connecting
             // to the database file without needing to specify any additional properties on the connection
-            var paramters = (enforceForeignKeys) ?
+            var parameters = (enforceForeignKeys) ?
                 "Version=3;foreign_keys=ON;DateTimeFormat=InvariantCulture;FailIfMissing=True;" :
                 "Version=3;foreign_keys=OFF;DateTimeFormat=InvariantCulture;FailIfMissing=True;";
 
             // If the passphrase is empty, build a connection string that does not specify the password as some
             // ADO.NET providers do not like it when you specify a blank password, not even a null value.
             if (!password.HasValue)
-                m_connectionString = "Data Source=" + path + ";" + paramters + ";";
+                m_connectionString = "Data Source=" + path + ";" + parameters + ";";
             else
-                m_connectionString = string.Format("Data Source={0};{1};Password={2}", path, paramters, password);
+                m_connectionString = string.Format("Data Source={0};{1};Password={2}", path, parameters, password);
         }
 
         DataTable IDatabase.GetDataTable(ITableSchema tableSchema)
@@ -82,8 +82,8 @@ namespace AS.Tools.Database
                     cmd.CommandText = QueryBuilder.GenerateSelectTableQuery(tableSchema);
 
                     var dataTable = new DataTable(tableSchema.Name);
-                    var adap = new SQLiteDataAdapter(cmd);
-                    adap.Fill(dataTable);
+                    var adapter = new SQLiteDataAdapter(cmd);
+                    adapter.Fill(dataTable);
                     return dataTable;
                 }
             }

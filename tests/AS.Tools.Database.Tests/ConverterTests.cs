@@ -139,7 +139,7 @@ INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
         {
             string source = CreateSource(AccessSource.Sample + "INSERT INTO [OrderLine] VALUES (4, 99, NULL, NULL, 1);");
 
-            Assert.ThrowsAny<Exception>(() => new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output, EnforeForeignKeys = true }.Convert());
+            Assert.ThrowsAny<Exception>(() => new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output, EnforceForeignKeys = true }.Convert());
             Assert.False(File.Exists(Output));
 
             string output = Convert(new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output });

@@ -61,13 +61,13 @@ namespace AS.Tools.Database.Builder
                 throw new ArgumentNullException("table");
             }
 
-            TableSchema normaliedSchema = table as TableSchema;
-            if (normaliedSchema == null)
+            TableSchema normalisedSchema = table as TableSchema;
+            if (normalisedSchema == null)
             {
-                normaliedSchema = AccessToSQLiteNormaliser.NormaliseSchema(table);
+                normalisedSchema = AccessToSQLiteNormaliser.NormaliseSchema(table);
             }
 
-            m_databaseSchema.Tables.Add(normaliedSchema);
+            m_databaseSchema.Tables.Add(normalisedSchema);
 
             return this;
         }

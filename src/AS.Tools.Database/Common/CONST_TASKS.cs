@@ -15,7 +15,7 @@ namespace AS.Tools.Database.Common
         /// <summary>
         /// Catalog/schema export
         /// </summary>
-        public readonly static Guid CatalogScenariodId = new Guid("{761623B6-BEC2-47AE-81EB-3CB06F73A9D3}");
+        public readonly static Guid CatalogScenarioId = new Guid("{761623B6-BEC2-47AE-81EB-3CB06F73A9D3}");
 
         /// <summary>
         /// Export access database

@@ -54,16 +54,16 @@ namespace AS.Tools.Database.DA
         /// </summary>
         /// <param name="connexion">The database connexion</param>
         /// <returns>Enumerates the indexes available.</returns>
-        public IEnumerable<IndexSchema> GetIndexeschemas(System.Data.Common.DbConnection connexion)
+        public IEnumerable<IndexSchema> GetIndexSchemas(System.Data.Common.DbConnection connexion)
         {
             if (connexion == null)
                 throw new ArgumentNullException("connexion");
 
             if (connexion is OleDbConnection)
-                return this.GetIndexeschemas((OleDbConnection)connexion);
+                return this.GetIndexSchemas((OleDbConnection)connexion);
 
             if (connexion is SQLiteConnection)
-                return this.GetIndexeschemas((SQLiteConnection)connexion);
+                return this.GetIndexSchemas((SQLiteConnection)connexion);
 
             // not supported...
             throw new NotSupportedException();
@@ -74,7 +74,7 @@ namespace AS.Tools.Database.DA
         /// </summary>
         /// <param name="connexion">Database connexion</param>
         /// <returns>list of indexes available</returns>
-        public IEnumerable<IndexSchema> GetIndexeschemas(OleDbConnection connexion)
+        public IEnumerable<IndexSchema> GetIndexSchemas(OleDbConnection connexion)
         {
             if (connexion == null)
                 throw new ArgumentNullException("connexion");
@@ -98,7 +98,7 @@ namespace AS.Tools.Database.DA
         /// </summary>
         /// <param name="connexion">Database connexion</param>
         /// <returns>list of indexes available</returns>
-        public IEnumerable<IndexSchema> GetIndexeschemas(SQLiteConnection connexion)
+        public IEnumerable<IndexSchema> GetIndexSchemas(SQLiteConnection connexion)
         {
             if (connexion == null)
                 throw new ArgumentNullException("connexion");

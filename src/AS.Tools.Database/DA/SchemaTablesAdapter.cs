@@ -63,7 +63,7 @@ namespace AS.Tools.Database.DA
 
                 SchemaIndexesAdapter idxAdpt = new SchemaIndexesAdapter() { TABLE_NAME = tableSchema.Name };
 
-                foreach (var idxSchema in idxAdpt.GetIndexeschemas(connexion))
+                foreach (var idxSchema in idxAdpt.GetIndexSchemas(connexion))
                 {
                     tableSchema.Indexes.Add(idxSchema);
                 }

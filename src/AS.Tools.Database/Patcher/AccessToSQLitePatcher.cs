@@ -95,7 +95,7 @@ namespace AS.Tools.Database.Patcher {
             }
 
             object result = reader[column];
-            if (result != null && result != DBNull.Value && column.IsGuidPotentiaColumn()) {
+            if (result != null && result != DBNull.Value && column.IsGuidPotentialColumn()) {
                 if (result is string) {
                     string value = (string)result;
                     if (value.IsGuidString() && value.Length != 68) {

@@ -189,7 +189,7 @@ namespace AS.Tools.Database.SQLite
         /// <summary>
         /// Checks if the column is a potential guid column. Returns true if the column data type is <see cref="DbDataType.Guid"/> or the sql datatype is VARCHAR
         /// </summary>
-        public static bool IsGuidPotentiaColumn(this IColumnSchema schema)
+        public static bool IsGuidPotentialColumn(this IColumnSchema schema)
         {
             if (schema == null)
             {

@@ -35,24 +35,24 @@ namespace AS.Tools.Database.SQLite {
                 int depth = 0;
                 while (endIndex < createTableStatementTokeniser.Tokens.Count) {
                     int separatorIndex = createTableStatementTokeniser.IndexOf(",", endIndex);
-                    int pickingStartIndex = createTableStatementTokeniser.IndexOf("(", endIndex);
-                    int pickinEndIndex = createTableStatementTokeniser.IndexOf(")", endIndex);
+                    int openingParenthesisIndex = createTableStatementTokeniser.IndexOf("(", endIndex);
+                    int closingParenthesisIndex = createTableStatementTokeniser.IndexOf(")", endIndex);
                     if (separatorIndex == -1) {
                         separatorIndex = createTableStatementTokeniser.Tokens.Count - 1;
                     }
-                    if (pickinEndIndex == -1) {
-                        pickinEndIndex = createTableStatementTokeniser.Tokens.Count - 1;
+                    if (closingParenthesisIndex == -1) {
+                        closingParenthesisIndex = createTableStatementTokeniser.Tokens.Count - 1;
                     }
-                    if (pickingStartIndex != -1 && (depth > 0 || pickingStartIndex < separatorIndex) && pickingStartIndex < pickinEndIndex) {
+                    if (openingParenthesisIndex != -1 && (depth > 0 || openingParenthesisIndex < separatorIndex) && openingParenthesisIndex < closingParenthesisIndex) {
                         depth++;
-                        endIndex = pickingStartIndex + 1;
+                        endIndex = openingParenthesisIndex + 1;
                         continue;
                     } else if (depth > 0) {
                         depth--;
-                        endIndex = pickinEndIndex + 1;
+                        endIndex = closingParenthesisIndex + 1;
                         continue;
                     } else {
-                        endIndex = Math.Min(separatorIndex, pickinEndIndex);
+                        endIndex = Math.Min(separatorIndex, closingParenthesisIndex);
                         break;
                     }
                 }
@@ -96,11 +96,11 @@ namespace AS.Tools.Database.SQLite {
             }
             Tokens = m_tokens.AsReadOnly();
             bool isQuotedText = false;
-            bool isPickedText = false;
+            bool isBracketedText = false;
             StringBuilder item = new StringBuilder();
             foreach (char c in statement) {
                 if (c == '\'' || c == '"') {
-                    if (!isPickedText) {
+                    if (!isBracketedText) {
                         if (isQuotedText) {
                             item.Append(c);
                             isQuotedText = false;
@@ -113,23 +113,23 @@ namespace AS.Tools.Database.SQLite {
                     }
                 } else if (!isQuotedText) {
                     if (c == '[') {
-                        if (!isPickedText) {
+                        if (!isBracketedText) {
                             if (item.Length > 0) {
                                 m_tokens.Add(item.ToString());
                                 item.Clear();
                             }
-                            isPickedText = true;
+                            isBracketedText = true;
                         }
                     } else if (c == ']') {
                         item.Append(c);
                         m_tokens.Add(item.ToString());
                         item.Clear();
-                        isPickedText = false;
+                        isBracketedText = false;
                         continue;
                     }
                 }
 
-                if (isQuotedText || isPickedText) {
+                if (isQuotedText || isBracketedText) {
                     item.Append(c);
                 } else if (c == ',' || c == '(' || c == ')') {
                     if (item.Length > 0) {

@@ -19,10 +19,10 @@ namespace AS.Tools.Database.Schemas
             get
             {
                 
-                var foreignKeds = m_foreignKeys.GroupBy(fk => new CompositionKey(fk));
-                foreach (var foreignKed in foreignKeds)
+                var foreignKeyGroups = m_foreignKeys.GroupBy(fk => new CompositionKey(fk));
+                foreach (var foreignKeyGroup in foreignKeyGroups)
                 {
-                    yield return CompositeForeignKey.Combine(foreignKed);
+                    yield return CompositeForeignKey.Combine(foreignKeyGroup);
                 }
             }
         }
@@ -33,10 +33,10 @@ namespace AS.Tools.Database.Schemas
         {
             get
             {
-                var fis = Keys.ToList();
-                if (index < 0 || index >= fis.Count)
+                var foreignKeys = Keys.ToList();
+                if (index < 0 || index >= foreignKeys.Count)
                     throw new ArgumentOutOfRangeException(nameof(index));
-                return  fis[index];
+                return  foreignKeys[index];
             }
         }
 
@@ -78,8 +78,8 @@ namespace AS.Tools.Database.Schemas
             // return the definition for the column 
             if (fkColDef != null)
             {
-                var composer = new CompositionKey(fkColDef);
-                var fks = m_foreignKeys.Where(fk => composer.Equals(new CompositionKey(fk)))
+                var compositionKey = new CompositionKey(fkColDef);
+                var fks = m_foreignKeys.Where(fk => compositionKey.Equals(new CompositionKey(fk)))
                     .ToList();
                 if (fks.Count > 1)
                 {

@@ -31,10 +31,10 @@ namespace AS.Tools.Database.Schemas
         {
             get
             {
-                var idis = Values.ToList();
-                if (index < 0 || index >= idis.Count)
+                var indexes = Values.ToList();
+                if (index < 0 || index >= indexes.Count)
                     throw new ArgumentOutOfRangeException(nameof(index));
-                return idis[index];
+                return indexes[index];
             }
         }
 
