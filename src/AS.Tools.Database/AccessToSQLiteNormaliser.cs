@@ -118,7 +118,7 @@ namespace AS.Tools.Database {
             }
             if (tableSchema.PrimaryKeys.HasPrimaryKey) {
                 IPrimaryKey tablePrimaryKey = tableSchema.PrimaryKeys.Key;
-                foreach (string columnName in tablePrimaryKey.ColumnNames.Select<string, string>((c) => NormaliseName(c))) {
+                foreach (string columnName in tablePrimaryKey.ColumnNames.Select((c) => NormaliseName(c))) {
                     string tableName = NormaliseName(tableSchema.Name);
                     string constraintName = tablePrimaryKey.IsNullable ? "UQ_" + tableName : "PK_" + tableName;
                     PrimaryKeySchema primaryKeySchema = new PrimaryKeySchema(constraintName) {
@@ -216,7 +216,7 @@ namespace AS.Tools.Database {
                         wordStart = true;
                         builder.Append(ch);
                     } else if (wordStart) {
-                        builder.Append(String.Format("{0}", ch).ToUpperInvariant());
+                        builder.Append(Char.ToUpperInvariant(ch));
                         wordStart = false;
                     } else {
                         builder.Append(ch);

@@ -31,7 +31,7 @@ namespace AS.Tools.Database
             if ( !password.HasValue )
                 m_connectionString   = "Provider=Microsoft.ACE.OLEDB.12.0;DATA SOURCE = " + path + ";";
             else
-                m_connectionString = string.Format( "Provider=Microsoft.ACE.OLEDB.12.0;DATA SOURCE = {0}; Jet OLEDB:Database Password={1}", path, ( CryptoString )password );
+                m_connectionString = string.Format( "Provider=Microsoft.ACE.OLEDB.12.0;DATA SOURCE = {0}; Jet OLEDB:Database Password={1}", path, password );
         }
 
         public IDatabaseSchema ExportDatabaseSchema( )

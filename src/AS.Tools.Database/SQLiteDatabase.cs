@@ -548,8 +548,7 @@ namespace AS.Tools.Database
                     var cmd = m_connection.CreateCommand();
                     cmd.CommandText = QueryBuilder.GenerateCountTableRowsQuery(tableSchema);
 
-                    var result = cmd.ExecuteScalar();
-                    return result.ConvertTo<int>(0);
+                    return cmd.ExecuteScalar().ConvertTo<int>(0);
                 }
 
                 return 0;
@@ -577,7 +576,7 @@ namespace AS.Tools.Database
                 return new TableReader(tableSchema.Name, cmd.ExecuteReader(), m_patcher);
             }
 
-            #region IDataDisposable Methods
+            #region IDisposable Methods
 
             public void Dispose()
             {

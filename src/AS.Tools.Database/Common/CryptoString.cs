@@ -66,8 +66,7 @@ namespace AS.Tools.Database.Common
             aesProvider.IV = m_vector;
 
             byte[] textBytes = UTF8Encoding.UTF8.GetBytes(a_string);
-            byte[] encrypted = aesProvider.CreateEncryptor().TransformFinalBlock(textBytes, 0, textBytes.Length);
-            return encrypted;
+            return aesProvider.CreateEncryptor().TransformFinalBlock(textBytes, 0, textBytes.Length);
         }
 
         private string Decrypt(byte[] input)
@@ -86,9 +85,7 @@ namespace AS.Tools.Database.Common
                 aesProvider.IV = m_vector;
 
                 byte[] decrypted = aesProvider.CreateDecryptor().TransformFinalBlock(input, 0, input.Length);
-                string result = UTF8Encoding.UTF8.GetString(decrypted);
-
-                return result;
+                return UTF8Encoding.UTF8.GetString(decrypted);
             }
             catch
             {

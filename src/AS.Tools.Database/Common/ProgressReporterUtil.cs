@@ -13,9 +13,9 @@ namespace AS.Tools.Database.Common
         {
             if (reportingServices != null)
             {
-                string translScenario = GetTranslation(reportingServices, header);
+                string translatedHeader = GetTranslation(reportingServices, header);
 
-                WriteLineToLog(WriteLineToLog(WriteLineToLog(reportingServices), header), new string('*', translScenario.Length));
+                WriteLineToLog(WriteLineToLog(WriteLineToLog(reportingServices), header), new string('*', translatedHeader.Length));
             }
 
             return reportingServices;

@@ -54,7 +54,7 @@ namespace AS.Tools.Database.DA
         /// </summary>
         /// <param name="connexion">The database connexion</param>
         /// <returns>Enumerates the indexes available.</returns>
-        public IEnumerable<IndexSchema> GetIndexSchemas(System.Data.Common.DbConnection connexion)
+        public IEnumerable<IndexSchema> GetIndexSchemas(DbConnection connexion)
         {
             if (connexion == null)
                 throw new ArgumentNullException("connexion");

@@ -612,14 +612,14 @@ namespace AS.Tools.Database.SQLite
                 .AppendReadabilityFormating(column: 8, indent: foreignKey.IsComposite)
                 .AppendToken(")");
 
-            if (foreignKey.UpdateRule != 0)
+            if (foreignKey.UpdateRule != ForeignKeyRule.None)
             {
                 query
                     .AppendReadabilityFormating(column: 8, indent: true)
                     .AppendToken("ON UPDATE")
                     .AppendToken(foreignKey.UpdateRule.GetSqlActionRule());
             }
-            if (foreignKey.DeleteRule != 0)
+            if (foreignKey.DeleteRule != ForeignKeyRule.None)
             {
                 query
                     .AppendReadabilityFormating(column: 8, indent: true)

@@ -54,7 +54,7 @@ namespace AS.Tools.Database.Schemas
 			if (firstComposite == null)
 				throw new ArgumentNullException("firstComposite");
 			if (secondComposite == null)
-				throw new ArgumentNullException("firstComposite");
+				throw new ArgumentNullException("secondComposite");
 
 			if (!String.Equals(firstComposite.Name, secondComposite.Name))
 				throw new ArgumentException("Mismatched Foreign key names '" + firstComposite.Name + "' and '" + secondComposite.Name + "'");

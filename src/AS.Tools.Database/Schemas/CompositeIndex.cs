@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CtrlLibrary.Extensions;
 using AS.Tools.Database.Share.Schemas;
 
 namespace AS.Tools.Database.Schemas

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CtrlLibrary.Extensions;
 using AS.Tools.Database.Share.Schemas;
 
 namespace AS.Tools.Database.Schemas
@@ -48,7 +47,7 @@ namespace AS.Tools.Database.Schemas
 			if (firstComposite == null)
 				throw new ArgumentNullException("firstComposite");
 			if (secondComposite == null)
-				throw new ArgumentNullException("firstComposite");
+				throw new ArgumentNullException("secondComposite");
 
 			if (!String.Equals(firstComposite.Name, secondComposite.Name))
 				throw new ArgumentException("Mismatched primary key names '" + firstComposite.Name + "' and '" + secondComposite.Name + "'");

@@ -108,7 +108,7 @@ namespace AS.Tools.Database.Schemas
 
         private PrimaryKeySchema GetAutoIncrementedPrimaryKey()
         {
-            return m_primaryKeys.FirstOrDefault(pk => (pk.AutoIncrement == true));
+            return m_primaryKeys.FirstOrDefault(pk => pk.AutoIncrement);
         }
 
         public bool Equals(PrimaryKeyCollection other)
