@@ -81,10 +81,10 @@ namespace AS.Tools.Database.DA
                     if (constraintDefinition.Contains("REFERENCES"))
                     {
                         string fkName = GetKeyName(constraintDefinition);
-                        IEnumerable<string> fk = GetColumnNames(constraintDefinition);
-                        if (fkName.Length == 0) { fkName = "FK_" + dataRow["TABLE_NAME"].ConvertTo<string>() + "_" + string.Join("_", fk); }
+                        IEnumerable<string> columnNames = GetColumnNames(constraintDefinition);
+                        if (fkName.Length == 0) { fkName = "FK_" + dataRow["TABLE_NAME"].ConvertTo<string>() + "_" + string.Join("_", columnNames); }
                         string referencedTable = GetReferencedTable(constraintDefinition);
-                        IEnumerable<string> fkr = GetReferencedColumnNames(constraintDefinition);
+                        IEnumerable<string> referencedColumnNames = GetReferencedColumnNames(constraintDefinition);
 
                         ForeignKeyRule updateRule = GetForeignKeyRule(constraintDefinition, "ON UPDATE");
                         ForeignKeyRule deleteRule = GetForeignKeyRule(constraintDefinition, "ON DELETE");
@@ -100,7 +100,7 @@ namespace AS.Tools.Database.DA
                             deferrable = true;
                         }
 
-                        var columnNameRefs = fk.Zip(fkr, (cn, rcn) => new { ColumnName = cn, ReferencedColumnName = rcn });
+                        var columnNameRefs = columnNames.Zip(referencedColumnNames, (cn, rcn) => new { ColumnName = cn, ReferencedColumnName = rcn });
 
                         foreach (var columnNameRef in columnNameRefs)
                         {
