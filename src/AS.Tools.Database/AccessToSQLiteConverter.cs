@@ -250,6 +250,8 @@ namespace AS.Tools.Database {
                         }
                     }
                 } finally {
+                    // Release pooled connections, after a failure too, so that the temporary files can be deleted
+                    ClearObjectPool();
                     // Cleanup temporary files
                     TryDeleteFile(sourceTempPath);
                     TryDeleteFile(templateTempPath);

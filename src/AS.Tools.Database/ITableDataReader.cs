@@ -2,7 +2,7 @@ namespace AS.Tools.Database {
     using System;
     using Share.Schemas;
 
-    public interface ITableDataReader {
+    public interface ITableDataReader : IDisposable {
         String TableName { get; }
         bool Read();
         bool Contains(IColumnSchema columnSchema);

@@ -190,10 +190,12 @@ namespace AS.Tools.Database
 
                 if ( Contains( tableSchema ) )
                 {
-                    var command = m_connection.CreateCommand( );
-                    command.CommandText = QueryBuilder.GenerateCountTableRowsQuery( tableSchema );
+                    using ( var command = m_connection.CreateCommand( ) )
+                    {
+                        command.CommandText = QueryBuilder.GenerateCountTableRowsQuery( tableSchema );
 
-                    return command.ExecuteScalar( ).ConvertTo<Int32>( );
+                        return command.ExecuteScalar( ).ConvertTo<Int32>( );
+                    }
                 }
 
                 return 0;
@@ -220,7 +222,7 @@ namespace AS.Tools.Database
 
                 ProgressReporterUtil.WriteLineToTrace( ReportingServices, command.CommandText );
 
-                return new TableReader( tableSchema.Name, command.ExecuteReader( ), m_patcher );
+                return new TableReader( tableSchema.Name, command, command.ExecuteReader( ), m_patcher );
             }
 
             public void Dispose( )
@@ -250,13 +252,14 @@ namespace AS.Tools.Database
         }
         private sealed class TableReader: ITableDataReader
         {
+            private readonly OleDbCommand          m_command;
             private readonly OleDbDataReader       m_reader;
             private readonly IDatabasePatcher      m_patcher;
 
             public String                          TableName { get; }
             private readonly HashSet<String>        m_columns = new HashSet<String>( StringComparer.InvariantCultureIgnoreCase );
 
-            public TableReader( String tableName, OleDbDataReader reader, IDatabasePatcher patcher )
+            public TableReader( String tableName, OleDbCommand command, OleDbDataReader reader, IDatabasePatcher patcher )
             {
                 if ( reader == null )
                     throw new ArgumentNullException( nameof( reader ) );
@@ -265,6 +268,7 @@ namespace AS.Tools.Database
 
                 TableName   = tableName;
 
+                m_command   = command;
                 m_reader    = reader;
                 m_patcher   = patcher;
 
@@ -317,6 +321,12 @@ namespace AS.Tools.Database
 
                     return m_reader[ columnSchema.Name ];
                 }
+            }
+
+            public void Dispose( )
+            {
+                m_reader.Dispose( );
+                m_command.Dispose( );
             }
         }
     }

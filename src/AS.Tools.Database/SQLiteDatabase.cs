@@ -312,63 +312,64 @@ namespace AS.Tools.Database
                 var rowCounter = 0;
                 if (databaseReader.Contains(table))
                 {
-                    var tableReader = databaseReader.GetTableReader(table);
-
-                    // Construct a list of parameters to use in the INSERT query we are going to generate.
-                    // Only include schemas that match 1 to 1 names between the source database reader.
-                    var existingColumns = table.Columns
-                        .Where(c => tableReader.Contains(c))
-                        .ToList();
-
-                    // Construct another list of columns that link to primary key definitions which do
-                    // not have a match in the source database reader. Here we will use only the primary
-                    // key columns as they will be mandatory to generate data for.
-                    var primaryKeyColumns = table.Columns
-                        .Where(c => table.PrimaryKeys.IsPrimaryKey(c))
-                        .Where(c => !existingColumns.Contains(c))
-                        .ToList();
-
-                    // Use SQLite specific handling for UPSERT (INSERT or UPDATE) queries. This will attempt to INSERT
-                    // the row and upon constraint conflicts issue and UPDATE query to update the existing row.
-                    cmd.CommandText = QueryBuilder.GenerateInsertOrUpdateQuery(table, existingColumns.Union(primaryKeyColumns));
-                    ProgressReporterUtil.WriteLineToTrace(ReportingServices, cmd.CommandText);
-
-                    while (tableReader.Read())
+                    using (var tableReader = databaseReader.GetTableReader(table))
                     {
-                        try
+                        // Construct a list of parameters to use in the INSERT query we are going to generate.
+                        // Only include schemas that match 1 to 1 names between the source database reader.
+                        var existingColumns = table.Columns
+                            .Where(c => tableReader.Contains(c))
+                            .ToList();
+
+                        // Construct another list of columns that link to primary key definitions which do
+                        // not have a match in the source database reader. Here we will use only the primary
+                        // key columns as they will be mandatory to generate data for.
+                        var primaryKeyColumns = table.Columns
+                            .Where(c => table.PrimaryKeys.IsPrimaryKey(c))
+                            .Where(c => !existingColumns.Contains(c))
+                            .ToList();
+
+                        // Use SQLite specific handling for UPSERT (INSERT or UPDATE) queries. This will attempt to INSERT
+                        // the row and upon constraint conflicts issue and UPDATE query to update the existing row.
+                        cmd.CommandText = QueryBuilder.GenerateInsertOrUpdateQuery(table, existingColumns.Union(primaryKeyColumns));
+                        ProgressReporterUtil.WriteLineToTrace(ReportingServices, cmd.CommandText);
+
+                        while (tableReader.Read())
                         {
-                            cmd.Parameters.Clear();
-                            foreach (var cs in existingColumns)
+                            try
                             {
-                                var newParam = cmd.CreateParameter();
-                                newParam.ParameterName = QueryBuilder.GetColumnParameterId(cs);
-                                newParam.Value = databasePatcher != null ? databasePatcher.GetValue(tableReader, cs) : tableReader[cs];
-                                cmd.Parameters.Add(newParam);
-                            }
+                                cmd.Parameters.Clear();
+                                foreach (var cs in existingColumns)
+                                {
+                                    var newParam = cmd.CreateParameter();
+                                    newParam.ParameterName = QueryBuilder.GetColumnParameterId(cs);
+                                    newParam.Value = databasePatcher != null ? databasePatcher.GetValue(tableReader, cs) : tableReader[cs];
+                                    cmd.Parameters.Add(newParam);
+                                }
 
-                            foreach (var cs in primaryKeyColumns)
+                                foreach (var cs in primaryKeyColumns)
+                                {
+                                    var newParam = cmd.CreateParameter();
+                                    newParam.ParameterName = QueryBuilder.GetColumnParameterId(cs);
+                                    newParam.Value = databasePatcher != null ? databasePatcher.GetDefaultValue(cs) : DBNull.Value;
+                                    cmd.Parameters.Add(newParam);
+                                }
+
+                                // Execute the command
+                                cmd.ExecuteNonQuery();
+                                rowCounter++;
+
+                                ProgressReporterUtil.IncrementTaskProgress(ReportingServices, CONST_TASKS.ExportData);
+                                ProgressReporterUtil.IncrementTaskProgress(ReportingServices, CONST_TASKS.ImportData);
+
+                                if (rowCounter % kMaxNumCopiedRowsBeforeProgressUpdate == 0)
+                                    ProgressReporterUtil.WriteLineToLog(ReportingServices, "#TdConvDbImportRows{0}", rowCounter);
+                            }
+                            catch (Exception e)
                             {
-                                var newParam = cmd.CreateParameter();
-                                newParam.ParameterName = QueryBuilder.GetColumnParameterId(cs);
-                                newParam.Value = databasePatcher != null ? databasePatcher.GetDefaultValue(cs) : DBNull.Value;
-                                cmd.Parameters.Add(newParam);
+                                StringBuilder actualError = new StringBuilder();
+                                actualError.AppendLine(e.Message);
+                                throw new Exception(actualError.ToString(), e);
                             }
-
-                            // Execute the command
-                            cmd.ExecuteNonQuery();
-                            rowCounter++;
-
-                            ProgressReporterUtil.IncrementTaskProgress(ReportingServices, CONST_TASKS.ExportData);
-                            ProgressReporterUtil.IncrementTaskProgress(ReportingServices, CONST_TASKS.ImportData);
-
-                            if (rowCounter % kMaxNumCopiedRowsBeforeProgressUpdate == 0)
-                                ProgressReporterUtil.WriteLineToLog(ReportingServices, "#TdConvDbImportRows{0}", rowCounter);
-                        }
-                        catch (Exception e)
-                        {
-                            StringBuilder actualError = new StringBuilder();
-                            actualError.AppendLine(e.Message);
-                            throw new Exception(actualError.ToString(), e);
                         }
                     }
                 }
@@ -545,10 +546,12 @@ namespace AS.Tools.Database
 
                 if (Contains(tableSchema))
                 {
-                    var cmd = m_connection.CreateCommand();
-                    cmd.CommandText = QueryBuilder.GenerateCountTableRowsQuery(tableSchema);
+                    using (var cmd = m_connection.CreateCommand())
+                    {
+                        cmd.CommandText = QueryBuilder.GenerateCountTableRowsQuery(tableSchema);
 
-                    return cmd.ExecuteScalar().ConvertTo<int>(0);
+                        return cmd.ExecuteScalar().ConvertTo<int>(0);
+                    }
                 }
 
                 return 0;
@@ -573,7 +576,7 @@ namespace AS.Tools.Database
                 cmd.CommandText = QueryBuilder.GenerateSelectAllTableQuery(tableSchema);
                 ProgressReporterUtil.WriteLineToTrace(ReportingServices, cmd.CommandText);
 
-                return new TableReader(tableSchema.Name, cmd.ExecuteReader(), m_patcher);
+                return new TableReader(tableSchema.Name, cmd, cmd.ExecuteReader(), m_patcher);
             }
 
             #region IDisposable Methods
@@ -618,6 +621,7 @@ namespace AS.Tools.Database
 
         private sealed class TableReader : ITableDataReader
         {
+            private readonly SQLiteCommand m_command;
             private readonly SQLiteDataReader m_reader;
             private readonly IDatabasePatcher m_patcher;
 
@@ -627,12 +631,13 @@ namespace AS.Tools.Database
 
             #region Constructor
 
-            public TableReader(string tableName, SQLiteDataReader reader, IDatabasePatcher patcher)
+            public TableReader(string tableName, SQLiteCommand command, SQLiteDataReader reader, IDatabasePatcher patcher)
             {
                 if (reader == null) throw new ArgumentNullException("reader");
                 if (patcher == null) throw new ArgumentNullException("patcher");
 
                 TableName = tableName;
+                m_command = command;
                 m_reader = reader;
                 m_patcher = patcher;
 
@@ -685,6 +690,12 @@ namespace AS.Tools.Database
                     }
                     return m_reader[columnSchema.Name];
                 }
+            }
+
+            public void Dispose()
+            {
+                m_reader.Dispose();
+                m_command.Dispose();
             }
         }
 

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using AS.Tools.Database.Share.Reporting;
 using Xunit;
 
 namespace AS.Tools.Database.Tests
@@ -34,6 +38,34 @@ namespace AS.Tools.Database.Tests
                 Assert.True(converter.Convert());
             }
             return converter.OutputDbPath;
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>
+        /// The files open in this process among the converter's temporary copies (/tmp/tmp*.tmp), " (deleted)" once deleted.
+        /// </summary>
+        private static string[] OpenTempCopies()
+        {
+            var buffer = new byte[4096];
+            return Directory.GetFileSystemEntries("/proc/self/fd")
+                .Select(fd => { int length = readlink(fd, buffer, buffer.Length); return length > 0 ? Encoding.UTF8.GetString(buffer, 0, length) : ""; })
+                .Where(file => file.StartsWith(Path.Combine(Path.GetTempPath(), "tmp"))).ToArray();
+        }
+
+        /// <summary>
+        /// Logs each line after the number of temporary copies open at that time.
+        /// </summary>
+        private sealed class OpenCopiesLog : IReportingServices
+        {
+            public List<string> Lines { get; } = new List<string>();
+            public void Log(string message) { Lines.Add(OpenTempCopies().Length + " " + message); }
+            public void Trace(string message) { }
+            public string Translate(string text) { return null; }
+            public IReportingScenario CreateScenario() { return null; }
+            public IReportingScenario CreateScenario(Guid scenarioId) { return null; }
+            public IReportingTask GetProgressReporter(Guid taskId) { return null; }
         }
 
         [Fact]
@@ -75,8 +107,11 @@ CREATE INDEX [IDX_Setting_Value] ON [Setting] ([Value]);
 INSERT INTO [Customer] VALUES (1, 'Template', 'a@b'), (5, 'Eve', 'e@f');
 INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
 
-            string output = Convert(new AccessToSQLiteConverter { SourceDbPath = CreateSource(), OutputDbPath = Output, TemplateDbPath = template });
+            var log = new OpenCopiesLog();
+            string output = Convert(new AccessToSQLiteConverter { SourceDbPath = CreateSource(), OutputDbPath = Output, TemplateDbPath = template, ReportingServices = log });
 
+            // The template's rows are read, then released: only the output's copy is open when the source's are read
+            Assert.Equal(new[] { "1", "1" }, log.Lines.Where(l => l.Contains("#TdConvDbImportTableDataToHeader")).Select(l => l.Split(' ')[0]));
             // The template's definition of Customer wins over the source's, the source's rows update the template's
             Assert.Equal(new[] { "ID", "Name", "Email" }, AccessSource.Query(output, "PRAGMA table_info(Customer)").Select(c => c[1]));
             Assert.Equal(new[] { "1:Ada:a@b", "2:Bob:none", "5:Eve:e@f" },
@@ -141,6 +176,8 @@ INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
 
             Assert.ThrowsAny<Exception>(() => new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output, EnforceForeignKeys = true }.Convert());
             Assert.False(File.Exists(Output));
+            // The temporary copies are released, then deleted
+            Assert.Empty(OpenTempCopies());
 
             string output = Convert(new AccessToSQLiteConverter { SourceDbPath = source, OutputDbPath = Output });
             Assert.Equal(new[] { "99" }, AccessSource.Column(output, "SELECT ID_Customer FROM OrderLine WHERE ID = 4"));
