@@ -59,14 +59,19 @@ namespace AS.Tools.Database.Common
             if (a_string == null)
                 return null;
 
-            var aesProvider = new AesCryptoServiceProvider();
-            aesProvider.KeySize = 128;
-            aesProvider.BlockSize = 128;
-            aesProvider.Key = m_key;
-            aesProvider.IV = m_vector;
+            using (var aesProvider = new AesCryptoServiceProvider())
+            {
+                aesProvider.KeySize = 128;
+                aesProvider.BlockSize = 128;
+                aesProvider.Key = m_key;
+                aesProvider.IV = m_vector;
 
-            byte[] textBytes = UTF8Encoding.UTF8.GetBytes(a_string);
-            return aesProvider.CreateEncryptor().TransformFinalBlock(textBytes, 0, textBytes.Length);
+                byte[] textBytes = UTF8Encoding.UTF8.GetBytes(a_string);
+                using (ICryptoTransform encryptor = aesProvider.CreateEncryptor())
+                {
+                    return encryptor.TransformFinalBlock(textBytes, 0, textBytes.Length);
+                }
+            }
         }
 
         private string Decrypt(byte[] input)
@@ -78,14 +83,19 @@ namespace AS.Tools.Database.Common
 
             try
             {
-                var aesProvider = new AesCryptoServiceProvider();
-                aesProvider.KeySize = 128;
-                aesProvider.BlockSize = 128;
-                aesProvider.Key = m_key;
-                aesProvider.IV = m_vector;
+                using (var aesProvider = new AesCryptoServiceProvider())
+                {
+                    aesProvider.KeySize = 128;
+                    aesProvider.BlockSize = 128;
+                    aesProvider.Key = m_key;
+                    aesProvider.IV = m_vector;
 
-                byte[] decrypted = aesProvider.CreateDecryptor().TransformFinalBlock(input, 0, input.Length);
-                return UTF8Encoding.UTF8.GetString(decrypted);
+                    using (ICryptoTransform decryptor = aesProvider.CreateDecryptor())
+                    {
+                        byte[] decrypted = decryptor.TransformFinalBlock(input, 0, input.Length);
+                        return UTF8Encoding.UTF8.GetString(decrypted);
+                    }
+                }
             }
             catch
             {
