@@ -101,7 +101,7 @@ CREATE TABLE [Customer] ([ID] INTEGER NOT NULL CONSTRAINT [PK_Customer] PRIMARY 
     [Email] VARCHAR(100) DEFAULT 'none' UNIQUE);
 CREATE TABLE [Setting] ([Key] VARCHAR(20) NOT NULL CHECK (length([Key]) > 0) CONSTRAINT [PK_Setting] PRIMARY KEY, [Value] VARCHAR, [ID_Customer] INTEGER,
     CONSTRAINT [FK_Customer_Setting] FOREIGN KEY ([ID_Customer]) REFERENCES [Customer] ([ID]));
-CREATE TABLE [Log] ([ID] INTEGER NOT NULL CONSTRAINT [PK_Log] PRIMARY KEY AUTOINCREMENT, [ID_Customer] INTEGER REFERENCES [Customer] ([ID]),
+CREATE TABLE [Log] ([ID] INTEGER NOT NULL CONSTRAINT [PK_Log] PRIMARY KEY AUTOINCREMENT, [Text] VARCHAR(20) DEFAULT 'it""s', [ID_Customer] INTEGER REFERENCES [Customer] ([ID]),
     [Key] VARCHAR(20), FOREIGN KEY ([Key]) REFERENCES [Setting] ([Key]));
 CREATE INDEX [IDX_Setting_Value] ON [Setting] ([Value]);
 INSERT INTO [Customer] VALUES (1, 'Template', 'a@b'), (5, 'Eve', 'e@f');
@@ -119,7 +119,7 @@ INSERT INTO [Setting] VALUES ('Lang', 'fr', 5);");
             Assert.Equal(new[] { "Lang:fr:5" }, AccessSource.Query(output, "SELECT * FROM Setting").Select(r => string.Join(":", r)));
             Assert.Equal(new[] { "Customer.ID_Customer=ID" }, AccessSource.Query(output, "PRAGMA foreign_key_list(Setting)").Select(f => f[2] + "." + f[3] + "=" + f[4]));
             Assert.Equal(new[] { "Key" }, AccessSource.Query(output, "PRAGMA table_info(Setting)").Where(c => (long)c[5] > 0).Select(c => c[1]));
-            // Foreign keys without a name, or declared with their column
+            // Foreign keys without a name, or declared with their column, after a literal that holds the other quote
             Assert.Equal(new[] { "Customer.ID_Customer=ID", "Setting.Key=Key" },
                 AccessSource.Query(output, "PRAGMA foreign_key_list(Log)").Select(f => f[2] + "." + f[3] + "=" + f[4]).OrderBy(f => f));
             Assert.Contains("IDX_Setting_Value", AccessSource.Column(output, "SELECT name FROM sqlite_master WHERE type = 'index'"));

@@ -63,6 +63,10 @@ namespace AS.Tools.Database.SQLite {
                 } else {
                     m_columnDefinitions.Add(columnDefinition);
                 }
+                // The column definitions end at the closing parenthesis: table options follow it
+                if (createTableStatementTokeniser.Tokens[endIndex] == ")") {
+                    break;
+                }
                 startIndex = endIndex + 1;
             }
             ColumnDefinitions = m_columnDefinitions.AsReadOnly();
@@ -96,19 +100,21 @@ namespace AS.Tools.Database.SQLite {
             }
             Tokens = m_tokens.AsReadOnly();
             bool isQuotedText = false;
+            char openingQuote = '\0';
             bool isBracketedText = false;
             StringBuilder item = new StringBuilder();
             foreach (char c in statement) {
                 if (c == '\'' || c == '"') {
                     if (!isBracketedText) {
-                        if (isQuotedText) {
+                        if (isQuotedText && c == openingQuote) {
                             item.Append(c);
                             isQuotedText = false;
                             m_tokens.Add(item.ToString());
                             item.Clear();
                             continue;
-                        } else {
+                        } else if (!isQuotedText) {
                             isQuotedText = true;
+                            openingQuote = c;
                         }
                     }
                 } else if (!isQuotedText) {
