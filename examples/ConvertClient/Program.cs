@@ -1,5 +1,6 @@
 namespace ConvertClient {
     using System;
+    using System.Net.Sockets;
     using System.ServiceModel;
     using AS.Tools.Database.Share.Assets;
     using AS.Tools.Database.Share.Communication;
@@ -17,9 +18,10 @@ namespace ConvertClient {
 
             DuplexChannelFactory<IServerServiceChannel> factory = new DuplexChannelFactory<IServerServiceChannel>(
                 new InstanceContext(new ConsoleCallback()), new NetTcpBinding(SecurityMode.None), new EndpointAddress(args[0]));
-            IServerServiceChannel server = factory.CreateChannel();
             int exitCode = 0;
             try {
+                // Under Mono, the connection is made here: an unreachable back end fails with a SocketException
+                IServerServiceChannel server = factory.CreateChannel();
                 bool result = server.Convert(new ConvertParams {
                     SourceDbPath = args[1],
                     OutputDbPath = args[2],
@@ -30,14 +32,18 @@ namespace ConvertClient {
             } catch (FaultException<SerialisableException> e) {
                 Console.WriteLine("Convert failed: " + e.Detail.Message);
                 exitCode = 1;
-            } catch (Exception e) when (e is CommunicationException || e is TimeoutException) {
+            } catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is SocketException) {
                 // Under Mono the fault can't be read: the call fails when it times out (the log shows the error)
                 Console.WriteLine("Convert failed: " + e.Message);
                 exitCode = 1;
             }
             // A failed call leaves its channel faulted: Exit goes through a new one. The back end ends with Exit,
             // leaving nothing to close the sessions with.
-            factory.CreateChannel().Exit();
+            try {
+                factory.CreateChannel().Exit();
+            } catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is SocketException) {
+                Console.WriteLine("Exit failed: " + e.Message);
+            }
             factory.Abort();
             return exitCode;
         }

@@ -84,6 +84,15 @@ namespace AS.Tools.Database.Tests
             Assert.True(m_server.WaitForExit(10000));
             Assert.Equal(0, m_server.ExitCode);
 
+            // With the back end gone, the example client says that the conversion failed and ends with 1
+            string client = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConvertClient.exe");
+            using (Process unreachable = Process.Start(new ProcessStartInfo("mono", "\"" + client + "\" " + m_address + " source.accdb output.db") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                Assert.StartsWith("Convert failed: ", unreachable.StandardOutput.ReadLine());
+                Assert.True(unreachable.WaitForExit(10000));
+                Assert.Equal(1, unreachable.ExitCode);
+            }
+
             // Without authentication the back end stays off the network: Mono would listen on every interface for a host name
             using (Process offLoopback = StartServer(m_address.Replace("127.0.0.1", "localhost")))
             {
